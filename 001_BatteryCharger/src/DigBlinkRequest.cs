@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace BatteryCharger
+{
+  /// <summary>
+  /// Request with an empty payload that triggers a blink.
+  /// </summary>
+  public class DigBlinkRequest : MasqueTxMessage
+  {
+    private List<byte> m_message = null;
+
+    public DigBlinkRequest()
+      : base((ushort)MasqueMessageIdValues.DigBlinkRequest, 0)
+    { }
+
+
+    public override byte[] GetMessage
+    {
+      get
+      {
+        if (m_message == null)
+        {
+          m_message = new List<byte>();
+          m_message.AddRange(BitConverter.GetBytes(MessageId));
+          m_message.AddRange(BitConverter.GetBytes(Length));
+        }
+        return m_message.ToArray();
+      }
+    }
+
+    public override string ToString()
+    {
+      string mes = string.Format("0x{0} - DIG2 Blink Request", MessageId.ToString("X4"));
+      return mes;
+    }
+
+  }
+}

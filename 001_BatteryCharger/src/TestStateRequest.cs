@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace BatteryCharger
+{
+  /// <summary>
+  /// Request with an empty payload for the current test state.
+  /// </summary>
+  public class TestStateRequest : MasqueTxMessage
+  {
+    private List<byte> m_message = null;
+
+    public TestStateRequest()
+        : base((ushort)MasqueMessageIdValues.TestStateRequest, 0)
+    {
+    }
+
+
+    public override byte[] GetMessage
+    {
+      get
+      {
+        if (m_message == null)
+        {
+          m_message = new List<byte>();
+          m_message.AddRange(BitConverter.GetBytes(MessageId));
+          m_message.AddRange(BitConverter.GetBytes(Length));
+        }
+        return m_message.ToArray();
+      }
+    }
+
+    public override string ToString()
+    {
+      string mes = string.Format("0x{0} - Test State Request",
+        MessageId.ToString("X4"));
+      return mes;
+    }
+  }
+}
