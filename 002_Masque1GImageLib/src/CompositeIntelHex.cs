@@ -73,8 +73,8 @@ namespace Masque1GImageLib
             // has an odd length. For example, ":00000001FF" has 11 characters.
             if ((record.Length % 2) == 1)
             {
-                // data[0] ends up holding the byte count field, not the record type, because the
-                // ':' is skipped and the first digit pair becomes the first byte.
+                // The ':' is skipped, so data[0] holds the byte count, data[1] and data[2] the
+                // address and data[3] the record type.
                 numBytes = ConvertLineToBytes(record, ref data, out error);
 
                 if (error)
@@ -84,13 +84,13 @@ namespace Masque1GImageLib
                 }
                 else if (!VerifyChecksum(data, numBytes))
                 {
-                    // This branch and the one below set an error code while verified stays true,
-                    // so the caller only sees them through verifyError.
                     verifyError = HexVerificationError.InvalidChecksum;
+                    verified = false;
                 }
-                else if (!IsValidRecordType(data[0]))
+                else if (!IsValidRecordType(data[3]))
                 {
                     verifyError = HexVerificationError.InvalidRecType;
+                    verified = false;
                 }
             }
             else

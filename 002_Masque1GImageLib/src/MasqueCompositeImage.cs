@@ -435,8 +435,8 @@ namespace Masque1GImageLib
                     }
                     else if (lineDetected == true)
                     {
-                        // Records end at byte 0x10, not at a line feed.
-                        if (b == 0x10)
+                        // Records end at a line feed.
+                        if (b == 0x0A)
                         {
                             if (bufferIndex > 0)
                                 line = Encoding.ASCII.GetString(buffer, 0, bufferIndex);
