@@ -9,6 +9,8 @@ using Xunit;
 
 namespace BatteryCharger.Tests
 {
+    using HexRecordType = Masque1GImageLib.HexRecordType;
+
     public class ImageLibTests
     {
         public static readonly string[] IntelRecords =

@@ -26,9 +26,9 @@ namespace BatteryCharger
       {
         m_imageType = (ImageType)message[4];
         m_devices = message[5];
-        // Only two bytes are read for the packet number, widened to uint.
-        m_lastRxPacketNumber = BitConverter.ToUInt16(message, 6);
-        // The signature is read from offset 10, after the two-byte packet number at 6 and 7.
+        // The packet number takes four bytes, 6 to 9.
+        m_lastRxPacketNumber = BitConverter.ToUInt32(message, 6);
+        // The signature is read from offset 10, after the four-byte packet number.
         m_calculatedSignature = BitConverter.ToUInt32(message, 10);
       }
     }

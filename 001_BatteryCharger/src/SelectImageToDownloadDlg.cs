@@ -45,7 +45,7 @@ namespace BatteryCharger
                 }
                 else if (fi.Extension.ToUpper() == ".BIN")
                 {
-                    // After the loop, index is the position of the main processor application
+                    // After the loop, index is the image index of the main processor application
                     // inside the composite.
                     int index = 0;
 
@@ -57,12 +57,12 @@ namespace BatteryCharger
 
                         foreach (ProgrammableDeviceInfo pdi in masqueCompositeImage.Devices)
                         {
-                            if (pdi.Device == HardwareProgrammableDevice.MAIN_PROCESSOR_APPLICATION)
+                            if (pdi.Device == HardwareProgrammableDevice.uC)
                             {
+                                index = pdi.ImageIndex;
                                 foundImage = true;
                                 break;
                             }
-                            ++index;
                         }
 
                         // A composite for the right hardware still fails if it has no main
