@@ -32,9 +32,9 @@ namespace BatteryCharger.Tests
             payload.AddRange(BitConverter.GetBytes((ushort)1000));
             foreach (double value in new[] { 1.5, 12.25, -0.75, 0.00012345, 25.125 })
                 payload.AddRange(BitConverter.GetBytes(value));
-            var status = new BatteryChargingStatus(Frame(0x048A, payload.ToArray()));
+            var status = new BatteryChargingStatus(Frame((ushort)MasqueMessageIdValues.BatteryChargingStatus, payload.ToArray()));
 
-            Assert.Equal(49, Frame(0x048A, payload.ToArray()).Length);
+            Assert.Equal(49, Frame((ushort)MasqueMessageIdValues.BatteryChargingStatus, payload.ToArray()).Length);
             Assert.Equal(3, status.ChargerIndex);
             Assert.Equal(513, status.MessageNumber);
             Assert.Equal(1000, status.Accumulator);
@@ -48,7 +48,7 @@ namespace BatteryCharger.Tests
             Assert.Equal(70000u, complete.LastRxPacketNumber);
             Assert.Equal(0xCAFEF00Du, complete.CalculatedSignature);
 
-            var shortStatus = new BatteryChargingStatus(Frame(0x048A, payload.Take(20).ToArray()));
+            var shortStatus = new BatteryChargingStatus(Frame((ushort)MasqueMessageIdValues.BatteryChargingStatus, payload.Take(20).ToArray()));
             Assert.Equal(20, shortStatus.Length);
             Assert.Equal(0, shortStatus.MessageNumber);
             Assert.Equal(0.0, shortStatus.Voltage);

@@ -18,6 +18,17 @@ namespace BatteryCharger
     DigBlinkRequest = 0x0424,
     RequestStartImageTransfer = 0x0430,
     SendImageFrame = 0x0431,
-    ImageDownloadComplete = 0x0432
+    ImageDownloadComplete = 0x0432,
+    AppFirmwareProgrammingResponse = 0x0480,
+    AppFirmwareIntelHexInfoResponse = 0x0481,
+    AppFirmwareProgrammingError = 0x0482,
+    BootloaderInstalledResponse = 0x0483,
+    RebootSystemResponse = 0x0484,
+    DSPFirmwareResponse = 0x0485,
+    DSPResetResponse = 0x0486,
+    TestStateResponse = 0x0487,
+    TestResultsResponse = 0x0488,
+    DigBlinkResponse = 0x0489,
+    BatteryChargingStatus = 0x048A
   }
 }
