@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -33,7 +34,42 @@ namespace BatteryCharger.Tests
 
         T Control<T>(string name) where T : Control
         {
-            return (T)m_form.Controls.Find(name, true).Single();
+            return Control<T>(m_form, name);
+        }
+
+        static T Control<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true).Single();
+        }
+
+        static IEnumerable<Control> AllControls(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
+        }
+
+        /// <summary>
+        /// Presses Browse; in the modal windows it opens, the file is chosen and any message closed.
+        /// </summary>
+        static void Browse(Form dialog, string path)
+        {
+            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        if (form.GetType().Name == "MessageBoxForm")
+                        {
+                            form.Close();
+                            continue;
+                        }
+                        AllControls(form).OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle != ComboBoxStyle.DropDownList).Text = path;
+                        AllControls(form).OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+                    }
+                };
+                timer.Start();
+                Control<Button>(dialog, "btnBrowse").PerformClick();
+            }
         }
 
         string[] Log
@@ -70,6 +106,26 @@ namespace BatteryCharger.Tests
             Assert.Contains("Record Index Received: 2  Received Record Result: ProgrammingComplete", Log.Last(l => l.Contains("Intel Hex Info")));
             var progress = Control<ProgressBar>("progressBarDownload");
             Assert.Equal(progress.Maximum, progress.Value);
+        }
+
+        [Fact]
+        public void DialogKeepsOnlyAnImageForThisChargerFromTheLastFileChosen()
+        {
+            using (var dialog = new SelectImageToDownloadDlg())
+            {
+                dialog.Show();
+                string image = ImageLibTests.HexImage(".hex", ImageLibTests.IntelRecords);
+
+                Browse(dialog, image);
+                Assert.IsType<ImageProxy>(dialog.Image);
+                Browse(dialog, ImageLibTests.TempFile(".txt", "text"));
+                Assert.Null(dialog.Image);
+                Assert.False(Control<Button>(dialog, "btnOK").Enabled);
+
+                Browse(dialog, image);
+                Browse(dialog, ImageLibTests.TempFile(".hex", string.Join("\n", ImageLibTests.IntelRecords)));
+                Assert.Null(dialog.Image);
+            }
         }
 
         [Fact]

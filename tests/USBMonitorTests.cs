@@ -22,6 +22,7 @@ namespace BatteryCharger.Tests
         public const string Charger1 = @"USB\VID_04D8&PID_000A\CH0001";
         const string Charger2 = @"USB\VID_04D8&PID_000A\CH0002";
         const string OtherDevice = @"USB\VID_1234&PID_5678\KB0001";
+        const string OtherDeviceInterface = @"USB\VID_1234&PID_5678&MI_00\7&1A2B&0&0000";
 
         /// <summary>
         /// Points USB_DEVICES at a new file holding these device ids.
@@ -62,7 +63,8 @@ namespace BatteryCharger.Tests
                 Assert.True(calls.TryTake(out call, 0));
                 Assert.Equal(@"True USB#VID_04D8&PID_000A#CH0001 1240 10 CH0001", call);
 
-                Rewrite(devices, Charger1, OtherDevice, Charger2);
+                // An interface of a composite device has no serial number after the PID.
+                Rewrite(devices, Charger1, OtherDevice, OtherDeviceInterface, Charger2);
                 Assert.True(calls.TryTake(out call, 10000));
                 Assert.Equal(@"True USB#VID_04D8&PID_000A#CH0002 1240 10 CH0002", call);
                 Assert.Equal(new[] { "CH0001", "CH0002" }, monitor.GetMasqueAutoPorts().Select(p => p.SerialNumber).ToArray());

@@ -21,9 +21,8 @@ namespace BatteryCharger
       if (serialNumber != null  && (serialNumber.Length > 0))
       {
         m_serialNumber = serialNumber;
-        // Length counts characters but the payload is UTF-8, so a non-ASCII number yields more
-        // bytes than Length says.
-        Length = (ushort)m_serialNumber.Length;
+        // Length counts the UTF-8 bytes of the payload.
+        Length = (ushort)Encoding.UTF8.GetByteCount(m_serialNumber);
       }
     }
 

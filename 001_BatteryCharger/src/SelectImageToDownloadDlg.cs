@@ -20,6 +20,9 @@ namespace BatteryCharger
             if (openFileDialog1.ShowDialog() == DialogResult.OK)
             {
                 textBoxFile.Text = openFileDialog1.FileName;
+                // The image chosen before is dropped, so OK stays off unless this file is taken.
+                m_image = null;
+                btnOK.Enabled = false;
 
                 // The file type is chosen only by extension, compared without regard to case.
                 FileInfo fi = new FileInfo(openFileDialog1.FileName);
@@ -30,9 +33,9 @@ namespace BatteryCharger
 
                     image.Open();
 
-                    // The image is kept only if it parses and is marked for this charger.
-                    // Otherwise it is closed here.
-                    if (image.Valid && image.Device.ToUpper() == "CHARGER1G")
+                    // The image is kept only if it parses and is marked for this charger; a file
+                    // with no device line has no Device. Otherwise it is closed here.
+                    if (image.Valid && image.Device != null && image.Device.ToUpper() == "CHARGER1G")
                     {
                         m_image = new ImageProxy(image);
                         btnOK.Enabled = true;

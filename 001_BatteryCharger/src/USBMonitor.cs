@@ -117,9 +117,9 @@ namespace BatteryCharger
             try
             {
                 int index;
-                ManagementObjectSearcher q = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_USBHub");
-
-                using (ManagementObjectCollection.ManagementObjectEnumerator en = q.Get().GetEnumerator())
+                using (ManagementObjectSearcher q = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_USBHub"))
+                using (ManagementObjectCollection results = q.Get())
+                using (ManagementObjectCollection.ManagementObjectEnumerator en = results.GetEnumerator())
                 {
                     while (en.MoveNext())
                     {
@@ -167,8 +167,8 @@ namespace BatteryCharger
         /// </summary>
         private void AutoConfigUSB(bool connect, string PNPDeviceId, string comPortName)
         {
-            // Runs on the WMI event thread. The lock serializes create and delete events, but the
-            // timer tick reads m_ports without taking it.
+            // Runs on the WMI event thread. The lock serializes create and delete events with the
+            // timer tick's rescan.
             lock (m_lockObject)
             {
                 // Parse the Plug And Play device Id to see if it's the right VID and PID
@@ -177,7 +177,9 @@ namespace BatteryCharger
                 for (int index = 0; index < m_usbVendorIdProductIdList.Count; ++index )
                 {
                     // This comparison is case-sensitive, unlike VIDPID, which ignores case.
-                    if (substrings[1] == m_usbVendorIdProductIdList[index].VendorIdStr &&
+                    // An id with no serial number right after the PID, such as one interface of
+                    // a composite device, does not split and matches no entry.
+                    if (substrings.Length > 3 && substrings[1] == m_usbVendorIdProductIdList[index].VendorIdStr &&
                         substrings[2] == m_usbVendorIdProductIdList[index].ProductIdStr)
                     {
                         if (connect)
@@ -317,7 +319,19 @@ namespace BatteryCharger
             }
             else
             {
-                List<PortInfo> newPorts = GetMasqueAutoPorts();
+                // The WMI thread changes m_ports under the lock and holds it while it waits on this
+                // thread, so a tick that finds the lock taken leaves the rescan to the next tick.
+                if (!Monitor.TryEnter(m_lockObject))
+                    return;
+                List<PortInfo> newPorts;
+                try
+                {
+                    newPorts = new List<PortInfo>(GetMasqueAutoPorts());
+                }
+                finally
+                {
+                    Monitor.Exit(m_lockObject);
+                }
 
                 // Speed up the timer to get ready to reconnect.
                 m_autoSelectTimer.Interval = 500;

@@ -113,7 +113,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> m_objects;
 
@@ -130,6 +130,10 @@ namespace System.Management
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
+        }
+
+        public void Dispose()
+        {
         }
 
         public class ManagementObjectEnumerator : IEnumerator, IDisposable
@@ -168,7 +172,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string m_className;
 
@@ -189,6 +193,10 @@ namespace System.Management
                     objects.Add(UsbDeviceFile.Device(id));
             }
             return new ManagementObjectCollection(objects);
+        }
+
+        public void Dispose()
+        {
         }
     }
 
