@@ -121,6 +121,16 @@ namespace BatteryCharger.Tests
             Assert.Equal(4, proxy.LineCount);
             Assert.Equal(IntelRecords.Select(Bytes), ReadAll(proxy));
             proxy.Close();
+
+            // A record of 255 data bytes is longer than an image may hold: an error, not a throw.
+            string longRecord = ":FF000000" + new string('0', 510) + "01";
+            using (var reader = new StreamReader(HexImage(".hex", new[] { longRecord, IntelRecords[2] })))
+            {
+                int lines = 0;
+                HexFile.HexVerificationError error = HexFile.HexVerificationError.None;
+                Assert.False(new IntelHex(reader).VerifyHexFile(ref lines, ref error));
+                Assert.Equal(HexFile.HexVerificationError.MaxRecordLength, error);
+            }
         }
 
         [Fact]
@@ -206,6 +216,10 @@ namespace BatteryCharger.Tests
                 var intel = new CompositeIntelHex(reader);
                 Assert.True(intel.VerifyHexFile(ref lines, ref error));
                 Assert.Equal(3, lines);
+                // Verifying again after a read starts from the first line.
+                intel.GetNextLine(ref buffer, out type);
+                Assert.True(intel.VerifyHexFile(ref lines, ref error));
+                Assert.Equal(3, lines);
                 foreach (string record in IntelRecords)
                 {
                     int count = intel.GetNextLine(ref buffer, out type);
@@ -228,6 +242,16 @@ namespace BatteryCharger.Tests
                 Assert.Equal(8, srec.GetNextLine(ref buffer, out type));
                 Assert.Equal(5, srec.GetNextLine(ref buffer, out type));
                 Assert.Equal(0, srec.GetNextLine(ref buffer, out type));
+            }
+
+            // Reading after a verification that stopped early starts from the first line too.
+            buffer = new byte[100];
+            using (var reader = new StreamReader(TempFile(".s19", string.Join("\n", SRecords[0], "S1062010010203C4", SRecords[2]))))
+            {
+                var srec = new CompositeMotorolaSRecord(reader);
+                Assert.False(srec.VerifyHexFile(ref lines, ref error));
+                Assert.Equal(HexVerificationError.InvalidChecksum, error);
+                Assert.Equal(21, srec.GetNextLine(ref buffer, out type));
             }
         }
     }

@@ -65,7 +65,8 @@ namespace Masque1GImageLib
             bool verified = true;
             int numBytes;
             bool error;
-            byte[] data = new byte[255]; // There should never be more than 255 on an intel hex record.
+            // Up to 255 data bytes plus count, address, type and checksum; a longer line still fits.
+            byte[] data = new byte[Math.Max(260, record.Length / 2)];
 
             verifyError = HexVerificationError.None;
 
@@ -114,8 +115,9 @@ namespace Masque1GImageLib
             string line;
 
             // The rewind happens before and after the scan, so that GetNextLine starts from the
-            // first line once the scan is done.
+            // first line once the scan is done. Text the reader has buffered is dropped each time.
             reader.BaseStream.Seek(0, SeekOrigin.Begin);
+            reader.DiscardBufferedData();
             line = m_reader.ReadLine();
 
             while (line != null)
@@ -133,9 +135,8 @@ namespace Masque1GImageLib
                 }
             }
 
-            // Moving BaseStream does not clear what the StreamReader has already buffered, so the
-            // next ReadLine can return buffered text rather than the first line.
             reader.BaseStream.Seek(0, SeekOrigin.Begin);
+            reader.DiscardBufferedData();
 
             return verified;
         }

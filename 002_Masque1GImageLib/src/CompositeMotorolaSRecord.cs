@@ -118,7 +118,8 @@ namespace Masque1GImageLib
             bool verified = true;
             int numBytes;
             bool error;
-            byte[] data = new byte[255]; // There should never be more than 255 on a motorola S-19 record.
+            // Type, count and up to 255 address, data and checksum bytes; a longer line still fits.
+            byte[] data = new byte[Math.Max(257, record.Length / 2)];
 
             verifyError = HexVerificationError.None;
 
@@ -184,6 +185,7 @@ namespace Masque1GImageLib
             string line;
 
             reader.BaseStream.Seek(0, SeekOrigin.Begin);
+            reader.DiscardBufferedData();
             line = m_reader.ReadLine();
 
             while (line != null)
@@ -201,9 +203,9 @@ namespace Masque1GImageLib
                 }
             }
 
-            // As in the Intel version, only the base stream is moved here; any text the
-            // StreamReader has already buffered is kept.
+            // As in the Intel version, the rewind drops any text the StreamReader has buffered.
             reader.BaseStream.Seek(0, SeekOrigin.Begin);
+            reader.DiscardBufferedData();
 
             return verified;
         }

@@ -164,9 +164,8 @@ namespace Masque1GImageLib
         {
             bool comment = false;
 
-            // line.Length > 1 protects Substring(0, 2) on the trimmed text only when the line has
-            // no leading whitespace.
-            if (line.Length > 1 && line.Trim().Substring(0, 2) == "//")
+            // The length is checked on the trimmed text, which Substring(0, 2) reads.
+            if (line.Trim().Length > 1 && line.Trim().Substring(0, 2) == "//")
             {
                 comment = true;
             }

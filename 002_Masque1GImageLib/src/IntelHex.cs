@@ -21,8 +21,8 @@ namespace Masque1GImageLib
         // Description:
         //  This function starts from the beginning of the open file and goes
         // line by line verifying the contents.  Blank lines and comment lines
-        // are skipped.  Any other line with an odd length is converted and
-        // checked for illegal characters and its record length.
+        // are skipped.  Any other line must have an odd length and is converted
+        // and checked for illegal characters and its record length.
         //
         // Inputs:
         //  lineNumber (ref int) - The logical last line number verified.
@@ -42,7 +42,7 @@ namespace Masque1GImageLib
             error = HexVerificationError.None;
             lineNumber = 0;
             int numBytes;
-            byte[] data = new byte[255]; // There should never be more than 255 on an Intel hex record.
+            byte[] data; // Sized to each line, so a line of any length is converted and checked.
 
             Reader.BaseStream.Position = 0;
             // The rewind must go with DiscardBufferedData, so that the scan starts at the first
@@ -55,12 +55,12 @@ namespace Masque1GImageLib
 
             while (line != null)
             {
-                // Comment lines are skipped. A non-empty line with an even length is also skipped,
-                // with no error reported.
+                // Comment lines are skipped. A non-empty line with an even length is no record.
                 if (line.Length > 0 && !HexFile.IsLineAComment(line))
                 {
                     if ((line.Length % 2) == 1)
                     {
+                        data = new byte[line.Length / 2];
                         numBytes = ConvertLineToBytes(line, ref data, out intelHexLineError);
 
                         if (intelHexLineError)
@@ -76,7 +76,12 @@ namespace Masque1GImageLib
                             break;
                         }
                     }
-                   
+                    else
+                    {
+                        error = HexVerificationError.LengthMismatch;
+                        verified = false;
+                        break;
+                    }
                 }
                 
                 //

@@ -63,7 +63,16 @@ namespace Masque1GImageLib
                 // The deflate stream wraps the same file stream, so it starts decoding wherever
                 // that stream's position is left once the header has been read.
                 m_compressedStream = new DeflateStream(m_stream, CompressionMode.Decompress);
-                LoadImageList();
+                try
+                {
+                    LoadImageList();
+                }
+                catch
+                {
+                    // The caller gets no instance to close, so the file is closed here.
+                    Close();
+                    throw;
+                }
             }
         }
 
