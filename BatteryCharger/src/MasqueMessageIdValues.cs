@@ -13,7 +13,7 @@ namespace BatteryCharger
     RequestSystemReboot = 0x0410,
     TestStateRequest = 0x0420,
     StartStopTestRequest = 0x0421,
-    TestResultRequest3 = 0x0422,
+    TestResultRequest = 0x0422,
     DigTestResultsRequest = 0x0423,
     DigBlinkRequest = 0x0424,
     RequestStartImageTransfer = 0x0430,

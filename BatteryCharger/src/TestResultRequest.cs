@@ -6,7 +6,7 @@ using System.Text;
 namespace BatteryCharger
 {
   /// <summary>
-  /// Request with an empty payload for test results, sent under the TestResultRequest3 id.
+  /// Request with an empty payload for test results.
   /// </summary>
   public class TestResultRequest : MasqueTxMessage
   {
@@ -15,7 +15,7 @@ namespace BatteryCharger
     private List<byte> m_message = null;
 
     public TestResultRequest()
-      : base((ushort)MasqueMessageIdValues.TestResultRequest3, 0)
+      : base((ushort)MasqueMessageIdValues.TestResultRequest, 0)
     {
     }
 

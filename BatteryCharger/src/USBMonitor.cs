@@ -14,7 +14,7 @@ namespace BatteryCharger
     /// </summary>
     public class USBMonitor
     {
-        public delegate bool ConfigureUSBDDelegate(bool connect, string PNPDeviceId, int vendorId, int productId, string comPortName);
+        public delegate bool ConfigureUSBDDelegate(bool connect, string PNPDeviceId, int vendorId, int productId, string serialNumber);
 
         public delegate void StartTimerDelegate(string serialNumber);
         public delegate void StopTimerDelegate();
@@ -137,11 +137,11 @@ namespace BatteryCharger
                                     string serial = SerialNumber(pnpId);
                                     // Backslashes are swapped for '#' to form the id handed to the
                                     // configure callback.
-                                    string comPort = pnpId.Replace("\\", "#");
+                                    string plugAndPlayId = pnpId.Replace("\\", "#");
 
-                                    if (FindComPortNameIndex(serial) == -1)
+                                    if (FindSerialNumberIndex(serial) == -1)
                                     {
-                                        m_ports.Add(new PortInfo(serial, description, comPort,
+                                        m_ports.Add(new PortInfo(serial, description, plugAndPlayId,
                                             m_usbVendorIdProductIdList[index].VendorId,
                                             m_usbVendorIdProductIdList[index].ProductId));
 
@@ -165,7 +165,7 @@ namespace BatteryCharger
         /// Used with the surprise removal event to configure the USB
         /// after the device driver is installed.
         /// </summary>
-        private void AutoConfigUSB(bool connect, string PNPDeviceId, string comPortName)
+        private void AutoConfigUSB(bool connect, string PNPDeviceId, string serialNumber)
         {
             // Runs on the WMI event thread. The lock serializes create and delete events with the
             // timer tick's rescan.
@@ -184,9 +184,7 @@ namespace BatteryCharger
                     {
                         if (connect)
                         {
-                            // comPortName holds the serial number here, because the event handler
-                            // passes the serial number.
-                            int resultingIndex = FindComPortNameIndex(comPortName);
+                            int resultingIndex = FindSerialNumberIndex(serialNumber);
                             if (resultingIndex == -1)
                             {
                                 PNPDeviceId = PNPDeviceId.Replace(@"\", "#");
@@ -196,7 +194,7 @@ namespace BatteryCharger
                                     m_usbVendorIdProductIdList[index].ProductId));
 
                                 m_ports.Sort(PortInfo.Compare);
-                                resultingIndex = FindComPortNameIndex(substrings[3]);
+                                resultingIndex = FindSerialNumberIndex(substrings[3]);
                             }
                             else
                             {
@@ -205,12 +203,10 @@ namespace BatteryCharger
                         }
                         else
                         {
-                            int resultingIndex = FindComPortNameIndex(substrings[3]);
-                            string serialNumber;
+                            int resultingIndex = FindSerialNumberIndex(substrings[3]);
 
                             if (resultingIndex >= 0)
                             {
-                                serialNumber = m_ports[resultingIndex].SerialNumber;
                                 m_ports.RemoveAt(resultingIndex);
                             }
                             PNPDeviceId = PNPDeviceId.Replace(@"\", "#");
@@ -224,13 +220,13 @@ namespace BatteryCharger
                                 Thread.Sleep(1000);
                             bool success = m_configUSBEvent(connect, PNPDeviceId,
                                 m_usbVendorIdProductIdList[index].VendorId,
-                                m_usbVendorIdProductIdList[index].ProductId, comPortName);
+                                m_usbVendorIdProductIdList[index].ProductId, serialNumber);
 
                             // If a connect fails, the timer keeps retrying. A removal stops any
                             // retry.
                             if (connect && !success)
                             {
-                                StartAutoConnectTimer(comPortName);
+                                StartAutoConnectTimer(serialNumber);
                             }
                             else if (!connect)
                             {
@@ -265,7 +261,7 @@ namespace BatteryCharger
             return substrings[1];
         }
 
-        private int FindComPortNameIndex(string serialNumber)
+        private int FindSerialNumberIndex(string serialNumber)
         {
             int index = -1;
             for (int i = 0; i < m_ports.Count; i++)
@@ -398,7 +394,7 @@ namespace BatteryCharger
                     if (mbo != null)
                     {
                         success = true;
-                        // The serial number, taken from the PNP id, is passed as comPortName.
+                        // The serial number is taken from the PNP id.
                         // Modification events reach this loop too but are ignored.
                         pnpDeviceID = mbo["PNPDeviceID"].ToString();
                         string serialNumber = SerialNumber(pnpDeviceID);

@@ -26,7 +26,7 @@ namespace USBDriver
             RequestSystemReboot = 0x0410,
             TestStateRequest = 0x0420,
             StartStopTestRequest = 0x0421,
-            TestResultRequest3 = 0x0422,
+            TestResultRequest = 0x0422,
             DigTestResultsRequest = 0x0423,
             DigBlinkRequest = 0x0424,
             AppFirmwareProgrammingResponse = 0x0480,
@@ -133,7 +133,7 @@ namespace USBDriver
                     return Frame(MessageId.TestStateResponse, m_testState);
                 case MessageId.TestStateRequest:
                     return Frame(MessageId.TestStateResponse, m_testState);
-                case MessageId.TestResultRequest3:
+                case MessageId.TestResultRequest:
                 case MessageId.DigTestResultsRequest:
                     return Frame(MessageId.TestResultsResponse, new[] { m_testState }.Concat(BitConverter.GetBytes(0u)).ToArray());
                 case MessageId.DigBlinkRequest:
