@@ -110,7 +110,6 @@ namespace Masque1GImageLib
             bool verified = true;
             error = HexVerificationError.None;
             lineNumber = 0;
-            byte[] data = new byte[255]; // There should never be more than 255 on an Intel hex record.
             StreamReader reader = (StreamReader)m_reader;
             string line;
 

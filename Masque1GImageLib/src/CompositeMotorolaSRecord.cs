@@ -178,7 +178,6 @@ namespace Masque1GImageLib
             bool verified = true;
             error = HexVerificationError.None;
             lineNumber = 0;
-            byte[] data = new byte[255]; // There should never be more than 255 on an S-19 record.
             // This cast requires the reader passed to the constructor to be a StreamReader, which
             // the constructor's parameter type guarantees.
             StreamReader reader = (StreamReader)m_reader;

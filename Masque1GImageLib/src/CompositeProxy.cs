@@ -34,7 +34,7 @@ namespace Masque1GImageLib
                 // The line count is read before parsing starts at the same index, so LineCount is
                 // fixed when the proxy is built.
                 m_numLines = image.GetNumberOfRecords(index);
-                bool success = image.StartParsingImageAtIndex(index);
+                image.StartParsingImageAtIndex(index);
                 this.m_image = image;
 
                 // The 100-byte buffer is reused for every call, so GetNextLine must never write

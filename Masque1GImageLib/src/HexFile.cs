@@ -208,7 +208,6 @@ namespace Masque1GImageLib
             // Fewer than six tokens means the pattern did not match.
             if (tokens.Length >= 6)
             {
-                success = true;
                 device = tokens[1];
                 deviceVersion = tokens[2];
                 programmableDeviceType = tokens[3];
@@ -249,11 +248,8 @@ namespace Masque1GImageLib
         public static HexFileType DetermineHexFileType(StreamReader reader)
         {
             string line = null;
-            long position;
 
             HexFileType type = HexFileType.Unknown;
-
-            StreamReader r = reader;
 
             //
             // Rewind in case they previously opened the file.
@@ -268,13 +264,13 @@ namespace Masque1GImageLib
             // Motorola 'S' Record.
             //
 
-            line = r.ReadLine();
+            line = reader.ReadLine();
 
             // Blank lines and comment lines are skipped, so the type comes from the first real
             // record.
             while (line != null && (line.Trim().Length == 0 || IsLineAComment(line)))
             {
-                line = r.ReadLine();
+                line = reader.ReadLine();
             }
 
             if (line != null)

@@ -302,7 +302,6 @@ namespace Masque1GImageLib
                 }
 
                 m_stream = new FileStream(m_filename, FileMode.Open, FileAccess.Read);
-                m_compressedStream = new DeflateStream(m_stream, CompressionMode.Decompress);
                 m_stream.Seek(m_compressStartIndex, SeekOrigin.Begin);
                 m_compressedStream = new DeflateStream(m_stream, CompressionMode.Decompress);
                 // Counts closing brackets only; the content of the tags is not checked here.
@@ -314,7 +313,7 @@ namespace Masque1GImageLib
                     m_imageBufferIndex = 0;
                     while (m_imageBufferIndex < (m_imageBufferNumBytes))
                     {
-                        if (m_imageBuffer[m_imageBufferIndex] == (int)']')
+                        if (m_imageBuffer[m_imageBufferIndex] == ']')
                         {
                             if (indexCount == index)
                             {
@@ -429,13 +428,13 @@ namespace Masque1GImageLib
                     {
                         // A record starts at ':' or at an 'S' in either case; any other bytes
                         // before it are skipped.
-                        if ((b == (int)':') || ((char.ToUpper((char)b) == 'S') && (b != (int)' ')))
+                        if ((b == ':') || ((char.ToUpper((char)b) == 'S') && (b != ' ')))
                         {
                             lineDetected = true;
                             bufferIndex = 0;
                             buffer[bufferIndex++] = b;
                         }
-                        else if (b == (int)'[')
+                        else if (b == '[')
                         {
                             lastRecord = true;
                             done = true;

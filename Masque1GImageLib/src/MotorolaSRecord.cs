@@ -72,7 +72,7 @@ namespace Masque1GImageLib
         {
             byte[] byteBuffer = new byte[1024];
             bool fileValid = true;
-            bool error1;
+            bool lineError;
             int len = 1;
 
             error = HexVerificationError.None;
@@ -90,8 +90,8 @@ namespace Masque1GImageLib
               // A record is a type pair plus hex byte pairs, so its length is always even.
               if ((line.Length % 2) == 0)
               {
-                len = ConvertLineToBytes(line, ref byteBuffer, out error1);
-                if (error1 == true)
+                len = ConvertLineToBytes(line, ref byteBuffer, out lineError);
+                if (lineError == true)
                 {
                   error = HexVerificationError.InvalidChar;
                   fileValid = false;
@@ -175,7 +175,7 @@ namespace Masque1GImageLib
                     }
                     if ((i % 2) == 0)
                     {
-                        b = (byte)((int)nibble << 4);
+                        b = (byte)(nibble << 4);
                     }
                     else
                     {
