@@ -165,7 +165,8 @@ namespace Masque1GImageLib
             bool comment = false;
 
             // The length is checked on the trimmed text, which Substring(0, 2) reads.
-            if (line.Trim().Length > 1 && line.Trim().Substring(0, 2) == "//")
+            string trimmed = line.Trim();
+            if (trimmed.Length > 1 && trimmed.Substring(0, 2) == "//")
             {
                 comment = true;
             }
